@@ -116,7 +116,7 @@ namespace AutoBuild
             // Double means the item fits both hands, as a two-hand weapon does; IsOnly then keeps
             // such items out of single-hand picks.
             eEquipmentSlots[] slots = SlotsOf(thing);
-            return slots.Contains(eEquipmentSlots.Primary) && slots.Contains(eEquipmentSlots.Secondary);
+            return slots.Contains(eEquipmentSlots.LeftHand) && slots.Contains(eEquipmentSlots.RightHand);
         }
         internal static bool IsOnly(Thing thing, eEquipmentSlots slot) =>
             SlotsOf(thing).Contains(slot) && !IsDouble(thing);
@@ -127,8 +127,8 @@ namespace AutoBuild
         /// </summary>
         private static readonly eEquipmentSlots[] SingleSlots =
         {
-            eEquipmentSlots.Head, eEquipmentSlots.Shoulders, eEquipmentSlots.Chest,
-            eEquipmentSlots.Legs, eEquipmentSlots.Feet, eEquipmentSlots.Accessory,
+            eEquipmentSlots.Head, eEquipmentSlots.Body, eEquipmentSlots.Hands,
+            eEquipmentSlots.Feet, eEquipmentSlots.Ring, eEquipmentSlots.Amulet,
         };
 
         /// <summary>Best weapon set (two-hand vs two hands, worn ones included), then the best item per other slot.</summary>
@@ -143,8 +143,8 @@ namespace AutoBuild
                 .ToList();
 
             var plan = new Plan();
-            Thing worn1 = WornIn(character, comp, eEquipmentSlots.Primary);
-            Thing worn2 = WornIn(character, comp, eEquipmentSlots.Secondary);
+            Thing worn1 = WornIn(character, comp, eEquipmentSlots.LeftHand);
+            Thing worn2 = WornIn(character, comp, eEquipmentSlots.RightHand);
             // A double item worn in both hands is counted once, because worn2 only adds when it
             // differs from worn1.
             int currentScore = Score(worn1, stat) + (worn2 != null && worn2 != worn1 ? Score(worn2, stat) : 0);
@@ -154,11 +154,11 @@ namespace AutoBuild
                 .OrderByDescending(t => Score(t, stat)).FirstOrDefault();
             // Option B: the best independent one-hand pick per hand. A single item lands in
             // every slot it fits, so letting them compete blindly would mix the two options.
-            Thing best1 = candidates.Where(t => IsOnly(t, eEquipmentSlots.Primary))
+            Thing best1 = candidates.Where(t => IsOnly(t, eEquipmentSlots.LeftHand))
                 .OrderByDescending(t => Score(t, stat)).FirstOrDefault();
             // Best item for the off hand only; IsOnly keeps two-hand items out of both one-hand
             // picks.
-            Thing best2h = candidates.Where(t => IsOnly(t, eEquipmentSlots.Secondary))
+            Thing best2h = candidates.Where(t => IsOnly(t, eEquipmentSlots.RightHand))
                 .OrderByDescending(t => Score(t, stat)).FirstOrDefault();
 
             int score2 = best2 != null ? Score(best2, stat) : int.MinValue;
