@@ -271,13 +271,10 @@ namespace AutoBuild
             }
             finally
             {
-                // When a different character was swapped in, both values are put back, even when a
-                // reflective call throws.
-                if (original != character)
-                {
-                    CurrentCharacter(ctrl) = original;
-                    cs.Thing = savedThing;
-                }
+                // The user's selected item is always put back, and the character too when a
+                // different one was swapped in, even when a reflective call throws.
+                cs.Thing = savedThing;
+                if (original != character) CurrentCharacter(ctrl) = original;
             }
         }
 

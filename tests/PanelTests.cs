@@ -58,7 +58,11 @@ namespace AutoBuild.Tests
         public void AStatButtonEquipsTheBestAndReports()
         {
             CharacterComponent character = TestHost.Open();
+            // The item the user has selected in the window stays selected after the run.
+            var selection = Traverse.Create(Panel.Controller).Field<InventoryController.ContextStateData>("_contextState").Value;
+            selection.Thing = character.Things[0];
             Host.Click("Strength");
+            Assert.Same(character.Things[0], selection.Thing);
             // The great axe (STR 4) beats the iron sword with the shield (3 + 0).
             Assert.Equal("4", character.Equipped[eEquipmentSlots.LeftHand]);
             Assert.Equal("4", character.Equipped[eEquipmentSlots.RightHand]);
