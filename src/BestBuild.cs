@@ -450,7 +450,7 @@ namespace AutoBuild
             int def = bestOverall.All.Sum(i => i.Stat("DEF"));
             int res = bestOverall.All.Sum(i => i.Stat("RES"));
             plan.ResultPrefix = Loc.T("bestResult", label, weaponName, statLabel, projected,
-                dmg.ToString("0.0"), def, res, "#CHANGED#");
+                dmg.ToString("0.0"), def, res, BuildLogic.ChangedToken);
             return plan;
         }
 
