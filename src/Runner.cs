@@ -23,7 +23,7 @@ namespace AutoBuild
                 DontDestroyOnLoad(go);
                 _instance = go.AddComponent<Runner>();
             }
-            return _instance!;
+            return _instance;
         }
 
         private void Update()
