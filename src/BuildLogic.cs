@@ -143,51 +143,52 @@ namespace AutoBuild
                 .ToList();
 
             var plan = new Plan();
-            Thing worn1 = WornIn(character, comp, eEquipmentSlots.LeftHand);
-            Thing worn2 = WornIn(character, comp, eEquipmentSlots.RightHand);
-            // A double item worn in both hands is counted once, because worn2 only adds when it
-            // differs from worn1.
-            int currentScore = Score(worn1, stat) + (worn2 != null && worn2 != worn1 ? Score(worn2, stat) : 0);
+            Thing wornLeft = WornIn(character, comp, eEquipmentSlots.LeftHand);
+            Thing wornRight = WornIn(character, comp, eEquipmentSlots.RightHand);
+            // A double item worn in both hands is counted once, because wornRight only adds when
+            // it differs from wornLeft.
+            int currentScore = Score(wornLeft, stat) + (wornRight != null && wornRight != wornLeft ? Score(wornRight, stat) : 0);
 
             // Option A: the best item that fits both hands at once.
-            Thing best2 = candidates.Where(IsDouble)
+            Thing bestDouble = candidates.Where(IsDouble)
                 .OrderByDescending(t => Score(t, stat)).FirstOrDefault();
             // Option B: the best independent one-hand pick per hand. A single item lands in
             // every slot it fits, so letting them compete blindly would mix the two options.
-            Thing best1 = candidates.Where(t => IsOnly(t, eEquipmentSlots.LeftHand))
+            Thing bestLeft = candidates.Where(t => IsOnly(t, eEquipmentSlots.LeftHand))
                 .OrderByDescending(t => Score(t, stat)).FirstOrDefault();
             // Best item for the off hand only; IsOnly keeps two-hand items out of both one-hand
             // picks.
-            Thing best2h = candidates.Where(t => IsOnly(t, eEquipmentSlots.RightHand))
+            Thing bestRight = candidates.Where(t => IsOnly(t, eEquipmentSlots.RightHand))
                 .OrderByDescending(t => Score(t, stat)).FirstOrDefault();
 
-            int score2 = best2 != null ? Score(best2, stat) : int.MinValue;
-            Thing opt1 = best1, opt2 = best2h;
+            int doubleScore = bestDouble != null ? Score(bestDouble, stat) : int.MinValue;
+            Thing optLeft = bestLeft, optRight = bestRight;
             // A worn item that is itself double-hand is not a one-hand pick.
-            if (worn1 != null && !IsDouble(worn1) && (opt1 == null || Score(worn1, stat) >= Score(opt1, stat))) opt1 = worn1;
-            // worn2 != worn1 skips a worn two-hand item, which already counts through worn1.
-            if (worn2 != null && worn2 != worn1 && (opt2 == null || Score(worn2, stat) >= Score(opt2, stat))) opt2 = worn2;
-            int optTwoHand = (opt1 != null ? Score(opt1, stat) : 0) + (opt2 != null ? Score(opt2, stat) : 0);
-            bool haveIndependent = opt1 != null || opt2 != null;
+            if (wornLeft != null && !IsDouble(wornLeft) && (optLeft == null || Score(wornLeft, stat) >= Score(optLeft, stat))) optLeft = wornLeft;
+            // wornRight != wornLeft skips a worn two-hand item, which already counts through
+            // wornLeft.
+            if (wornRight != null && wornRight != wornLeft && (optRight == null || Score(wornRight, stat) >= Score(optRight, stat))) optRight = wornRight;
+            int pairScore = (optLeft != null ? Score(optLeft, stat) : 0) + (optRight != null ? Score(optRight, stat) : 0);
+            bool haveIndependent = optLeft != null || optRight != null;
 
             int after = currentScore;
             // Example: a sword (3) and a shield (2) are worn, so currentScore is 5; a better sword
             // scores 4, making the pair 6; a two-hand item scoring 7 beats both 5 and 6 and is
             // chosen, and a tie with the pair would also go to it.
-            if (best2 != null && score2 > currentScore && (!haveIndependent || score2 >= optTwoHand))
+            if (bestDouble != null && doubleScore > currentScore && (!haveIndependent || doubleScore >= pairScore))
             {
                 // A two-hand item that is already worn needs no equip but still sets the after
                 // score.
-                if (best2 != worn1) plan.ToEquip.Add(best2);
-                after = score2;
+                if (bestDouble != wornLeft) plan.ToEquip.Add(bestDouble);
+                after = doubleScore;
             }
-            else if (haveIndependent && optTwoHand > currentScore)
+            else if (haveIndependent && pairScore > currentScore)
             {
                 // Only hands whose pick differs from the worn item are queued, so an unchanged
                 // hand costs no action.
-                if (opt1 != null && opt1 != worn1) plan.ToEquip.Add(opt1);
-                if (opt2 != null && opt2 != worn2) plan.ToEquip.Add(opt2);
-                after = optTwoHand;
+                if (optLeft != null && optLeft != wornLeft) plan.ToEquip.Add(optLeft);
+                if (optRight != null && optRight != wornRight) plan.ToEquip.Add(optRight);
+                after = pairScore;
             }
 
             // At this point both scores cover the hands only; the armor loop below adds each slot
