@@ -8,7 +8,7 @@ using UnityEngine;
 namespace AutoBuild
 {
     /// <summary>
-    /// Tiny pixel-art icons (16×16) for the pause-menu buttons.
+    /// Tiny pixel-art icons (16×16) for the panel buttons.
     /// </summary>
     internal static class Icons
     {
